@@ -30,7 +30,7 @@ lay missing && launch "$g"
 w=$(timeout 30 xdotool search --sync --name VietNam | head -n 1)
 check "game missing: error box opens" '[ -n "$w" ]'
 [ -n "$w" ] && xdotool windowfocus --sync "$w" key Return
-timeout 30 tail --pid=$pid -f /dev/null; wait $pid; rc=$?
+timeout 30 tail --pid=$pid -f /dev/null || kill $pid; wait $pid; rc=$?
 check "game missing: launcher exits 0 after Return" '[ $rc = 0 ]'
 check "game missing: nothing started or written" '[ ! -e "$g/launch.log" ] && [ -z "$(find "$r" -name values.xml)" ]'
 
