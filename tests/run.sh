@@ -27,10 +27,11 @@ zone="windows/currentversion/internet settings/zonemap/ranges/gbvn"
 layers="windows nt/currentversion/appcompatflags/layers"
 
 lay missing && launch "$g"
-w=$(timeout 30 xdotool search --sync --name VietNam | head -n 1)
+# The box is named before it is shown; focus fails until it is.
+w=$(timeout 30 xdotool search --sync --onlyvisible --name VietNam | head -n 1)
 check "game missing: error box opens" '[ -n "$w" ]'
-[ -n "$w" ] && xdotool windowfocus --sync "$w" key Return
-timeout 30 tail --pid=$pid -f /dev/null || kill $pid; wait $pid; rc=$?
+for _ in $(seq 30); do [ -n "$w" ] && kill -0 $pid 2>/dev/null || break; xdotool windowfocus --sync "$w" key Return 2>/dev/null; sleep 1; done
+kill $pid 2>/dev/null; wait $pid; rc=$?
 check "game missing: launcher exits 0 after Return" '[ $rc = 0 ]'
 check "game missing: nothing started or written" '[ ! -e "$g/launch.log" ] && [ -z "$(find "$r" -name values.xml)" ]'
 
